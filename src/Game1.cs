@@ -380,7 +380,7 @@ namespace Murder_On_Snake_Road
             // first takes effect on the Update after the frame that reached full black.
             FadeScreen();
             if (Fade > 0)
-                spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (byte)Fade));
+                spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, Fade));
 
             spriteBatch.End();
 
@@ -1343,9 +1343,9 @@ namespace Murder_On_Snake_Road
                 // Over the clip's first second the cover fades out, alpha 255 to 0. At 500 ms the
                 // alpha is 127. The block below fades it back in over the last second.
                 if (player.PlayPosition.TotalMilliseconds <= 1000)
-                    spriteBatch.Draw(image_cover, new Vector2(270, 378), null, new Color(255, 255, 255, (byte)MathHelper.Lerp(255, 0, (float)player.PlayPosition.TotalMilliseconds / 1000f)), 0, new Vector2(image_cover.Width / 2, image_cover.Height / 2), 1, SpriteEffects.None, 0);
+                    spriteBatch.Draw(image_cover, new Vector2(270, 378), null, new Color(255, 255, 255, (int)MathHelper.Lerp(255, 0, (float)player.PlayPosition.TotalMilliseconds / 1000f)), 0, new Vector2(image_cover.Width / 2, image_cover.Height / 2), 1, SpriteEffects.None, 0);
                 if (player.PlayPosition.TotalMilliseconds >= (clues[Clue].Duration.TotalMilliseconds - 1000))
-                    spriteBatch.Draw(image_cover, new Vector2(270, 378), null, new Color(255, 255, 255, (byte)MathHelper.Lerp(255, 0, (float)(clues[Clue].Duration.TotalMilliseconds - player.PlayPosition.TotalMilliseconds) / 1000f)), 0, new Vector2(image_cover.Width / 2, image_cover.Height / 2), 1, SpriteEffects.None, 0);
+                    spriteBatch.Draw(image_cover, new Vector2(270, 378), null, new Color(255, 255, 255, (int)MathHelper.Lerp(255, 0, (float)(clues[Clue].Duration.TotalMilliseconds - player.PlayPosition.TotalMilliseconds) / 1000f)), 0, new Vector2(image_cover.Width / 2, image_cover.Height / 2), 1, SpriteEffects.None, 0);
             }
             else
                 spriteBatch.Draw(image_cover, new Vector2(270, 378), null, Color.White, 0, new Vector2(image_cover.Width / 2, image_cover.Height / 2), 1, SpriteEffects.None, 0);
