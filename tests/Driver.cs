@@ -68,6 +68,10 @@ namespace Murder_On_Snake_Road.Tests
             for (int i = 0; i < 4; i++)
                 Gamer.SignedInGamers[(PlayerIndex)i] = null;
 
+            // MonoGame shuts OpenAL down when a Game is disposed but leaves it marked as initialised.
+            FieldInfo sound = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
+            sound.SetValue(null, Enum.ToObject(sound.FieldType, 0));
+
             Game = new Game1();
             Game.IsFixedTimeStep = false;
             Game.Exiting += (sender, args) => Exited = true;
