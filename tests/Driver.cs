@@ -188,6 +188,20 @@ namespace Murder_On_Snake_Road.Tests
             Until(() => (MediaState)Player.State == MediaState.Stopped && Get<int>("NewGame_Counter") == 0);
         }
 
+        /// <summary>
+        /// Steers the pointer with the left stick at full tilt until it is within 5 px of the target.
+        /// </summary>
+        public void PointAt(Pad pad, Vector2 target)
+        {
+            Until(() =>
+            {
+                Vector2 to = target - Pointer.Position;
+                pad.Stick(Math.Abs(to.X) < 5 ? 0 : Math.Sign(to.X), Math.Abs(to.Y) < 5 ? 0 : -Math.Sign(to.Y));
+                return Math.Abs(to.X) < 5 && Math.Abs(to.Y) < 5;
+            });
+            Frame();
+        }
+
         public void ClipOver() => Until(() => (MediaState)Player.State == MediaState.Stopped);
 
         public Color Pixel(int x, int y)
