@@ -202,6 +202,28 @@ namespace Murder_On_Snake_Road.Tests
             Frame();
         }
 
+        /// <summary>
+        /// Once the clip has ended, Y for the next clue; a memory game that this arms is played
+        /// through and won.
+        /// </summary>
+        public void NextClue(Pad pad)
+        {
+            ClipOver();
+            Tap(pad, Button.Y);
+            if (Minigame.Active)
+            {
+                ClipOver();
+                Frame();
+                Tap(pad, Button.A);
+                while (Minigame.Active)
+                {
+                    Until(() => !Minigame.Brain_Turn);
+                    for (int i = 0; i < Minigame.Buttons.Count - 1; i++)
+                        Tap(pad, (Button)Minigame.Buttons[i]);
+                }
+            }
+        }
+
         public void ClipOver() => Until(() => (MediaState)Player.State == MediaState.Stopped);
 
         public Color Pixel(int x, int y)
