@@ -63,9 +63,8 @@ namespace Microsoft.Xna.Framework.GamerServices
         public int? Result;
         public Buttons? Chosen;
         public GamePadState Previous;
-        public AsyncCallback Callback;
 
-        public object AsyncState { get; set; }
+        public object AsyncState => null;
         public bool IsCompleted { get; set; }
         public bool CompletedSynchronously => false;
         public WaitHandle AsyncWaitHandle => throw new NotSupportedException();
@@ -106,9 +105,7 @@ namespace Microsoft.Xna.Framework.GamerServices
                 Text = text,
                 Buttons = new List<string>(buttons),
                 Focus = focusButton,
-                Previous = GamePad.GetState(player),
-                Callback = callback,
-                AsyncState = state
+                Previous = GamePad.GetState(player)
             };
             Console.WriteLine("[" + icon + "] " + title + ": " + text);
             ShowOverlay();
@@ -139,8 +136,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             for (int i = 0; i < overlay.Buttons.Count; i++)
                 title += (i == overlay.Focus ? "  [" : "  ") + overlay.Buttons[i] + (i == overlay.Focus ? "]" : "");
             Console.WriteLine(title);
-            if (Window != null)
-                Window.Title = title;
+            Window.Title = title;
         }
 
         /// <summary>
@@ -159,12 +155,9 @@ namespace Microsoft.Xna.Framework.GamerServices
             {
                 if (pad.IsButtonUp(overlay.Chosen.Value))
                 {
-                    GuideOverlay closed = overlay;
+                    overlay.IsCompleted = true;
                     overlay = null;
-                    closed.IsCompleted = true;
-                    if (Window != null)
-                        Window.Title = WindowTitle;
-                    closed.Callback?.Invoke(closed);
+                    Window.Title = WindowTitle;
                 }
             }
             else if (pad.IsButtonDown(Buttons.A) && last.IsButtonUp(Buttons.A))

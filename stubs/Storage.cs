@@ -11,9 +11,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         public static IAsyncResult BeginShowStorageDeviceSelector(PlayerIndex player, AsyncCallback callback, object state)
         {
-            GuideOverlay selector = new GuideOverlay { AsyncState = state, IsCompleted = true };
-            callback?.Invoke(selector);
-            return selector;
+            return new GuideOverlay { IsCompleted = true };
         }
 
         public static StorageDevice EndShowStorageDeviceSelector(IAsyncResult result)

@@ -80,6 +80,16 @@ namespace Murder_On_Snake_Road.Tests
             pump = () => loop.Invoke(platform, null);
         }
 
+        /// <summary>
+        /// The test's own sign-in: a LIVE profile on pad one that may buy.
+        /// </summary>
+        public static void SignInBuyer()
+        {
+            SignedInGamer gamer = new SignedInGamer { Gamertag = "Player", IsSignedInToLive = true };
+            gamer.Privileges.AllowPurchaseContent = true;
+            Gamer.SignedInGamers[PlayerIndex.One] = gamer;
+        }
+
         public T Get<T>(string field) => (T)typeof(Game1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
 
         public state State => Get<state>("State");

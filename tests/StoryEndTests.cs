@@ -31,9 +31,7 @@ namespace Murder_On_Snake_Road.Tests
 
             // The box paused the game; Start resumes it.
             game.Tap(pad, Button.Start);
-            SignedInGamer gamer = new SignedInGamer { Gamertag = "Player", IsSignedInToLive = true };
-            gamer.Privileges.AllowPurchaseContent = true;
-            Gamer.SignedInGamers[PlayerIndex.One] = gamer;
+            Driver.SignInBuyer();
             game.Tap(pad, Button.A);
             Assert.True(Guide.IsVisible);
             Assert.False(game.Get<error>("Error").Show);

@@ -106,9 +106,7 @@ namespace Murder_On_Snake_Road.Tests
         {
             using Driver game = new Driver();
             Pad pad = game.ToMenu();
-            SignedInGamer gamer = new SignedInGamer { Gamertag = "Player", IsSignedInToLive = true };
-            gamer.Privileges.AllowPurchaseContent = true;
-            Gamer.SignedInGamers[PlayerIndex.One] = gamer;
+            Driver.SignInBuyer();
 
             game.Tap(pad, Button.B);
             Assert.True(Guide.IsVisible);
