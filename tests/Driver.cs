@@ -68,9 +68,13 @@ namespace Murder_On_Snake_Road.Tests
             for (int i = 0; i < 4; i++)
                 Gamer.SignedInGamers[(PlayerIndex)i] = null;
 
-            // MonoGame shuts OpenAL down when a Game is disposed but leaves it marked as initialised.
+            // MonoGame shuts OpenAL down when a Game is disposed but leaves it marked as initialised,
+            // and keeps the last game's sound instances, bound to the old OpenAL context, for reuse.
             FieldInfo sound = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
             sound.SetValue(null, Enum.ToObject(sound.FieldType, 0));
+            Type pool = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool");
+            foreach (string list in new[] { "_playingInstances", "_pooledInstances" })
+                ((System.Collections.IList)pool.GetField(list, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 
             Game = new Game1();
             Game.IsFixedTimeStep = false;
@@ -248,6 +252,11 @@ namespace Murder_On_Snake_Road.Tests
             for (int i = pads.Count - 1; i >= 0; i--)
                 Pad.SDL_JoystickDetachVirtual(i);
             pump();
+            // Each game's OpenAL buffers go with it; left to finalizers they would delete the next
+            // game's buffers of the same numbers.
+            Get<SoundBank>("MySoundBank").Dispose();
+            Get<WaveBank>("MyWaveBank").Dispose();
+            Get<AudioEngine>("MyAudioEngine").Dispose();
             Game.Dispose();
         }
     }
