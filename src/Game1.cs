@@ -1353,7 +1353,7 @@ namespace Murder_On_Snake_Road
             Map_Draw();
 
             if (Guide.IsTrialMode && Clue == Trail_Clue)
-                spriteBatch.DrawString(Font, "TO CONTINUE PRESS [A] TO UNLOCK THE FULL GAME", new Vector2(640, 111), Color.White, 0, new Vector2(Font.MeasureString("TO CONTINUE PRESS [B] TO UNLOCK THE FULL GAME").X / 2f, Font.MeasureString("0").Y / 2f), 1, SpriteEffects.None, 0);
+                spriteBatch.DrawString(Font, "TO CONTINUE PRESS [A] TO UNLOCK THE FULL GAME", new Vector2(640, 111), Color.White, 0, new Vector2(Font.MeasureString("TO CONTINUE PRESS [A] TO UNLOCK THE FULL GAME").X / 2f, Font.MeasureString("0").Y / 2f), 1, SpriteEffects.None, 0);
             else
             {
                 if (!Minigame.Active || player.State == MediaState.Playing)
@@ -1812,7 +1812,7 @@ namespace Murder_On_Snake_Road
                     {
                         // The Guide can throw if it is busy. Clearing Show drops the box instead
                         // of retrying each frame.
-                        Error.Result = Guide.BeginShowMessageBox(Error.Player, Error.Title, Error.Text, Error.Buttons, 0, MessageBoxIcon.Alert, null, null);
+                        Error.Result = Guide.BeginShowMessageBox(Error.Player, Error.Title, Error.Text, Error.Buttons, 0, Error.Alert, null, null);
                         Error.Requested = false;
                     }
                     catch
@@ -1934,7 +1934,8 @@ namespace Murder_On_Snake_Road
                                     }
                                 }
 
-                                filestream.Close();
+                                if (filestream != null)
+                                    filestream.Close();
                                 container.Dispose();
                             }
                         }
@@ -1980,7 +1981,8 @@ namespace Murder_On_Snake_Road
                             }
                             catch
                             {
-
+                                if (filestream != null)
+                                    filestream.Close();
                             }
                         }
                     }

@@ -1,5 +1,8 @@
+using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
 namespace Murder_On_Snake_Road.Tests
@@ -25,6 +28,25 @@ namespace Murder_On_Snake_Road.Tests
             game.Tap(first, Button.Back);
             Assert.Equal(0, game.Get<int>("FadeTarget"));
             Assert.False(game.Get<bool>("Press_Start"));
+        }
+
+        [Fact]
+        public void With_saving_on_a_save_file_that_cannot_be_opened_asks_for_its_removal()
+        {
+            using Driver game = new Driver();
+            Pad pad = game.AttachPad();
+            game.Settle(state.Title);
+            typeof(Game1).GetField("Uses_Data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.Game, true);
+            Driver.SignInBuyer();
+            string path = Path.Combine(new StorageDevice().OpenContainer("Game_Save").Path, "Game_Save.sav");
+
+            using (File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
+            {
+                game.Tap(pad, Button.Start);
+                Assert.Equal("FILE CORRUPT", game.Get<error>("Error").Title);
+                Assert.True(Guide.IsVisible);
+            }
+            File.Delete(path);
         }
 
         [Fact]
