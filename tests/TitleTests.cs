@@ -38,7 +38,8 @@ namespace Murder_On_Snake_Road.Tests
             game.Settle(state.Title);
             typeof(Game1).GetField("Uses_Data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game.Game, true);
             Driver.SignInBuyer();
-            string path = Path.Combine(new StorageDevice().OpenContainer("Game_Save").Path, "Game_Save.sav");
+            string name = game.Get<string>("File_Name");
+            string path = Path.Combine(new StorageDevice().OpenContainer(name).Path, name + ".sav");
 
             using (File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
             {
