@@ -550,7 +550,7 @@ namespace Murder_On_Snake_Road
 
         private void Title_Nav()
         {
-            int temp;
+            int pad;
             List<string> list;
 
             if (Press_Start)
@@ -565,9 +565,9 @@ namespace Murder_On_Snake_Road
                 {
                     // The first pad to press Start becomes Primary_Pad. From here on every screen
                     // reads only that pad.
-                    for (temp = 0; temp < 4; temp++)
+                    for (pad = 0; pad < 4; pad++)
                     {
-                        Control = GamePad.GetState((PlayerIndex)temp);
+                        Control = GamePad.GetState((PlayerIndex)pad);
                         if (Control.Buttons.Start == ButtonState.Pressed)
                         {
                             // With save data on, profile and storage are settled afterwards by
@@ -586,7 +586,7 @@ namespace Murder_On_Snake_Road
                                 DataLoaded = true;
                             }
                             Press_Start = false;
-                            Primary_Pad = temp;
+                            Primary_Pad = pad;
 
                             MySoundBank.PlayCue("click");
                             break;
@@ -877,7 +877,7 @@ namespace Murder_On_Snake_Road
 
         private void MIROVIA_Draw()
         {
-            int temp, y = 300, x = 154;
+            int cover, y = 300, strip_y = 154;
 
             spriteBatch.Draw(image_mirovia_back, Vector2.Zero, new Color(255, 255, 255, 255));
             spriteBatch.Draw(image_mirovia_coin, new Vector2(640, 360 + 107), null, Color.White, MathHelper.ToRadians(Coin), new Vector2(image_mirovia_coin.Width / 2, image_mirovia_coin.Height / 2), 1f, SpriteEffects.None, 0);
@@ -887,33 +887,33 @@ namespace Murder_On_Snake_Road
 
             // Covers are spaced Duration_Max px apart around x = 640 and shrink by 0.0001 per
             // pixel from centre. A cover 500 px out is drawn at 0.25 - 0.05 = 0.2.
-            for (temp = 0; temp < image_covers.Length; temp++)
+            for (cover = 0; cover < image_covers.Length; cover++)
             {
                 if (CoverCarousel.Move_Duration > 0)
                 {
                     // During a slide, the leaving centre cover shrinks from 0.3 to its place-based
                     // size, and the neighbour coming in grows back to 0.3 as Move_Duration runs
                     // down.
-                    if (temp == CoverCarousel.Image)
+                    if (cover == CoverCarousel.Image)
                     {
-                        spriteBatch.Draw(image_covers[temp], new Vector2(640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[temp].Width / 2, image_covers[temp].Height / 2), MathHelper.Lerp(0.25f - (0.0001f * Math.Abs((640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), 0.3f, (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
+                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), 0.3f, (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
                     }
-                    else if (CoverCarousel.Move_Amount < 0 && temp == CoverCarousel.Image + 1)
+                    else if (CoverCarousel.Move_Amount < 0 && cover == CoverCarousel.Image + 1)
                     {
-                        spriteBatch.Draw(image_covers[temp], new Vector2(640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[temp].Width / 2, image_covers[temp].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
+                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
                     }
-                    else if (CoverCarousel.Move_Amount > 0 && temp == CoverCarousel.Image - 1)
+                    else if (CoverCarousel.Move_Amount > 0 && cover == CoverCarousel.Image - 1)
                     {
-                        spriteBatch.Draw(image_covers[temp], new Vector2(640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[temp].Width / 2, image_covers[temp].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
+                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
                     }
                     else
                     {
-                        spriteBatch.Draw(image_covers[temp], new Vector2(640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[temp].Width / 2, image_covers[temp].Height / 2), 0.25f - (0.0001f * Math.Abs((640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), SpriteEffects.None, 0);
+                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), SpriteEffects.None, 0);
                     }
                 }
                 else
                 {
-                    spriteBatch.Draw(image_covers[temp], new Vector2(640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[temp].Width / 2, image_covers[temp].Height / 2), 0.25f - (0.0001f * Math.Abs((640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), SpriteEffects.None, 0);
+                    spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), SpriteEffects.None, 0);
                 }
             }
 
@@ -924,26 +924,26 @@ namespace Murder_On_Snake_Road
             else
             {
                 if (CoverCarousel.Move_Speed < 0)
-                    temp = CoverCarousel.Image + 1;
+                    cover = CoverCarousel.Image + 1;
                 else
-                    temp = CoverCarousel.Image - 1;
+                    cover = CoverCarousel.Image - 1;
 
                 // The incoming neighbour wraps like the index does, so a slide past either end
                 // still draws a cover growing in.
-                if (temp < 0)
-                    temp = image_covers.Length - 1;
-                if (temp > image_covers.Length - 1)
-                    temp = 0;
+                if (cover < 0)
+                    cover = image_covers.Length - 1;
+                if (cover > image_covers.Length - 1)
+                    cover = 0;
 
-                spriteBatch.Draw(image_covers[temp], new Vector2(640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[temp].Width / 2, image_covers[temp].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (temp * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
+                spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
             }
 
-            for (temp = 0; temp < image_covers.Length; temp++)
-                spriteBatch.Draw(image_covers[temp], new Vector2(64 + (temp * CoverCarousel.Width), x), null, Color.White, 0, new Vector2(0, image_covers[temp].Height / 2), CoverCarousel.Scale, SpriteEffects.None, 0);
+            for (cover = 0; cover < image_covers.Length; cover++)
+                spriteBatch.Draw(image_covers[cover], new Vector2(64 + (cover * CoverCarousel.Width), strip_y), null, Color.White, 0, new Vector2(0, image_covers[cover].Height / 2), CoverCarousel.Scale, SpriteEffects.None, 0);
 
             // The arrow sits under the centre of the current cover's thumbnail, one 48 px slot per
             // index.
-            spriteBatch.Draw(image_mirovia_arrow, new Vector2(64 + ((image_covers[0].Width / 2) * CoverCarousel.Scale) + (CoverCarousel.Image * CoverCarousel.Width), x + (image_covers[0].Height / 2) * CoverCarousel.Scale), null, Color.LightGreen, 0, new Vector2(image_mirovia_arrow.Width / 2, 0), 1f, SpriteEffects.None, 0);
+            spriteBatch.Draw(image_mirovia_arrow, new Vector2(64 + ((image_covers[0].Width / 2) * CoverCarousel.Scale) + (CoverCarousel.Image * CoverCarousel.Width), strip_y + (image_covers[0].Height / 2) * CoverCarousel.Scale), null, Color.LightGreen, 0, new Vector2(image_mirovia_arrow.Width / 2, 0), 1f, SpriteEffects.None, 0);
             spriteBatch.Draw(image_mirovia_controls, new Vector2(640, 648 - image_mirovia_controls.Height), null, Color.White, 0, new Vector2(image_mirovia_controls.Width / 2, 0), 1f, SpriteEffects.None, 0);
             spriteBatch.Draw(image_control_back, new Vector2(128, 648 - image_control_back.Height / 2), null, Color.White, 0, new Vector2(0, image_control_back.Height / 2), 1, SpriteEffects.None, 0);
             spriteBatch.DrawString(Font, "BACK", new Vector2(128 + image_control_back.Width + 5, 648 - image_control_back.Height / 2 + 2), Color.White, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 0.75f, SpriteEffects.None, 0);
@@ -1465,16 +1465,16 @@ namespace Murder_On_Snake_Road
                 Pointer.Man = -1;
                 // 1280 is only a starting bound larger than any distance on screen. Among tokens
                 // whose box contains the pointer, the closest centre wins.
-                float temp = 1280;
+                float nearest = 1280;
                 for (int i = 0; i < Suspect.Length; i++)
                 {
                     if (Pointer.Position.X > Suspect[i].Position.X - image_man[i].Width / 2 &&
                         Pointer.Position.X < Suspect[i].Position.X + image_man[i].Width / 2 &&
                         Pointer.Position.Y > Suspect[i].Position.Y - image_man[i].Height / 2 &&
                         Pointer.Position.Y < Suspect[i].Position.Y + image_man[i].Height / 2
-                        && Vector2.Distance(Pointer.Position, Suspect[i].Position) < temp)
+                        && Vector2.Distance(Pointer.Position, Suspect[i].Position) < nearest)
                     {
-                        temp = Vector2.Distance(Pointer.Position, Suspect[i].Position);
+                        nearest = Vector2.Distance(Pointer.Position, Suspect[i].Position);
                         Pointer.Man = i;
                     }
                 }
@@ -1685,36 +1685,36 @@ namespace Murder_On_Snake_Road
         {
             // The rows are 40 px apart, starting at y 235. In a trial copy the unlock row takes
             // the fourth slot and pushes music to the fifth.
-            int temp = 610, temp2 = temp + 30;
-            int y = 40, tempy = 235;
+            int icon_x = 610, text_x = icon_x + 30;
+            int row_gap = 40, top_y = 235;
 
-            spriteBatch.Draw(image_control_a, new Vector2(temp, tempy), null, Color.White, 0, new Vector2(image_control_a.Width / 2, image_control_a.Height / 2), 1f, SpriteEffects.None, 0);
-            spriteBatch.DrawString(Font, "Play", new Vector2(temp2, tempy), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
+            spriteBatch.Draw(image_control_a, new Vector2(icon_x, top_y), null, Color.White, 0, new Vector2(image_control_a.Width / 2, image_control_a.Height / 2), 1f, SpriteEffects.None, 0);
+            spriteBatch.DrawString(Font, "Play", new Vector2(text_x, top_y), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
 
-            spriteBatch.Draw(image_control_x, new Vector2(temp, tempy + y), null, Color.White, 0, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0);
-            spriteBatch.DrawString(Font, "How To Play", new Vector2(temp2, tempy + y), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
+            spriteBatch.Draw(image_control_x, new Vector2(icon_x, top_y + row_gap), null, Color.White, 0, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0);
+            spriteBatch.DrawString(Font, "How To Play", new Vector2(text_x, top_y + row_gap), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
 
-            spriteBatch.Draw(image_control_y, new Vector2(temp, tempy + (y * 2)), null, Color.White, 0, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0);
-            spriteBatch.DrawString(Font, "DalsaZa Games", new Vector2(temp2, tempy + (y * 2)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
+            spriteBatch.Draw(image_control_y, new Vector2(icon_x, top_y + (row_gap * 2)), null, Color.White, 0, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0);
+            spriteBatch.DrawString(Font, "DalsaZa Games", new Vector2(text_x, top_y + (row_gap * 2)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
 
             if (Guide.IsTrialMode)
             {
-                spriteBatch.Draw(image_control_b, new Vector2(temp, tempy + (y * 3)), null, Color.White, 0, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0);
-                spriteBatch.DrawString(Font, "Unlock Full Game", new Vector2(temp2, tempy + (y * 3)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
+                spriteBatch.Draw(image_control_b, new Vector2(icon_x, top_y + (row_gap * 3)), null, Color.White, 0, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0);
+                spriteBatch.DrawString(Font, "Unlock Full Game", new Vector2(text_x, top_y + (row_gap * 3)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
 
-                spriteBatch.Draw(image_control_lb, new Vector2(temp, tempy + (y * 4)), null, Color.White, 0, new Vector2(image_control_lb.Width / 2, image_control_lb.Height / 2), 1f, SpriteEffects.None, 0);
+                spriteBatch.Draw(image_control_lb, new Vector2(icon_x, top_y + (row_gap * 4)), null, Color.White, 0, new Vector2(image_control_lb.Width / 2, image_control_lb.Height / 2), 1f, SpriteEffects.None, 0);
                 if (Music_Is_On)
-                    spriteBatch.DrawString(Font, "Music (on)", new Vector2(temp2, tempy + (y * 4)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
+                    spriteBatch.DrawString(Font, "Music (on)", new Vector2(text_x, top_y + (row_gap * 4)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
                 else
-                    spriteBatch.DrawString(Font, "Music (off)", new Vector2(temp2, tempy + (y * 4)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
+                    spriteBatch.DrawString(Font, "Music (off)", new Vector2(text_x, top_y + (row_gap * 4)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
             }
             else
             {
-                spriteBatch.Draw(image_control_lb, new Vector2(temp, tempy + (y * 3)), null, Color.White, 0, new Vector2(image_control_lb.Width / 2, image_control_lb.Height / 2), 1f, SpriteEffects.None, 0);
+                spriteBatch.Draw(image_control_lb, new Vector2(icon_x, top_y + (row_gap * 3)), null, Color.White, 0, new Vector2(image_control_lb.Width / 2, image_control_lb.Height / 2), 1f, SpriteEffects.None, 0);
                 if (Music_Is_On)
-                    spriteBatch.DrawString(Font, "Music (on)", new Vector2(temp2, tempy + (y * 3)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
+                    spriteBatch.DrawString(Font, "Music (on)", new Vector2(text_x, top_y + (row_gap * 3)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
                 else
-                    spriteBatch.DrawString(Font, "Music (off)", new Vector2(temp2, tempy + (y * 3)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
+                    spriteBatch.DrawString(Font, "Music (off)", new Vector2(text_x, top_y + (row_gap * 3)), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2f), 1f, SpriteEffects.None, 0);
             }
         }
 
