@@ -19,7 +19,7 @@ namespace Murder_On_Snake_Road
         GraphicsDeviceManager graphics;
         SpriteBatch spriteBatch;
 
-        Microsoft.Xna.Framework.Input.GamePadState Control;
+        GamePadState Control;
 
         error Error = new error();
         ControllerState CoverCarousel = new ControllerState();
@@ -727,7 +727,7 @@ namespace Murder_On_Snake_Road
             CoverCarousel.Image = image_covers.Length / 2;
 
             CoverCarousel.Width = 1152 / image_covers.Length;
-            CoverCarousel.Scale = (float)CoverCarousel.Width / 1280;
+            CoverCarousel.Scale = CoverCarousel.Width / 1280;
         }
 
         private void MIROVIA_Nav()
@@ -746,7 +746,7 @@ namespace Murder_On_Snake_Road
             // changes.
             if (CoverCarousel.Move_Duration > 0)
             {
-                CoverCarousel.Move_Duration -= (int)Math.Abs(CoverCarousel.Move_Speed);
+                CoverCarousel.Move_Duration -= Math.Abs(CoverCarousel.Move_Speed);
                 CoverCarousel.Move_Amount += CoverCarousel.Move_Speed;
 
                 if (CoverCarousel.Move_Duration == 0)
@@ -879,7 +879,7 @@ namespace Murder_On_Snake_Road
         {
             int cover, y = 300, strip_y = 154;
 
-            spriteBatch.Draw(image_mirovia_back, Vector2.Zero, new Color(255, 255, 255, 255));
+            spriteBatch.Draw(image_mirovia_back, Vector2.Zero, Color.White);
             spriteBatch.Draw(image_mirovia_coin, new Vector2(640, 360 + 107), null, Color.White, MathHelper.ToRadians(Coin), new Vector2(image_mirovia_coin.Width / 2, image_mirovia_coin.Height / 2), 1f, SpriteEffects.None, 0);
             spriteBatch.Draw(image_mirovia_logo, new Vector2(640, 360 + 107), null, Color.White, 0, new Vector2(image_mirovia_logo.Width / 2, image_mirovia_logo.Height / 2), 1f, SpriteEffects.None, 0);
             spriteBatch.Draw(image_mirovia_bar, new Vector2(640 - (image_mirovia_bar.Width / 2), 72), Color.White);
@@ -896,15 +896,15 @@ namespace Murder_On_Snake_Road
                     // down.
                     if (cover == CoverCarousel.Image)
                     {
-                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), 0.3f, (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
+                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), 0.3f, (float)CoverCarousel.Move_Duration / CoverCarousel.Duration_Max), SpriteEffects.None, 0);
                     }
                     else if (CoverCarousel.Move_Amount < 0 && cover == CoverCarousel.Image + 1)
                     {
-                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
+                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / CoverCarousel.Duration_Max), SpriteEffects.None, 0);
                     }
                     else if (CoverCarousel.Move_Amount > 0 && cover == CoverCarousel.Image - 1)
                     {
-                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
+                        spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / CoverCarousel.Duration_Max), SpriteEffects.None, 0);
                     }
                     else
                     {
@@ -935,7 +935,7 @@ namespace Murder_On_Snake_Road
                 if (cover > image_covers.Length - 1)
                     cover = 0;
 
-                spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / (float)CoverCarousel.Duration_Max), SpriteEffects.None, 0);
+                spriteBatch.Draw(image_covers[cover], new Vector2(640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max) + CoverCarousel.Move_Amount, y), null, Color.White, 0, new Vector2(image_covers[cover].Width / 2, image_covers[cover].Height / 2), MathHelper.Lerp(0.3f, 0.25f - (0.0001f * Math.Abs((640 + (cover * CoverCarousel.Duration_Max) - (CoverCarousel.Image * CoverCarousel.Duration_Max)) + CoverCarousel.Move_Amount - 640)), (float)CoverCarousel.Move_Duration / CoverCarousel.Duration_Max), SpriteEffects.None, 0);
             }
 
             for (cover = 0; cover < image_covers.Length; cover++)
@@ -1802,8 +1802,6 @@ namespace Murder_On_Snake_Road
 
         private void Error_Show()
         {
-            int? test;
-
             if (Error.Show)
             {
                 if (!Guide.IsVisible && Error.Requested)
@@ -1822,20 +1820,13 @@ namespace Murder_On_Snake_Road
                 }
                 if (!Error.Requested && Error.Result.IsCompleted)
                 {
-                    test = null;
                     // This box is recognised by its text. Result index 1 is "Return To Title
                     // Screen", the second button added in Play_Nav, so the text and button order
                     // must stay in step with this check.
                     if (Error.Text == "QUIT GAME?")
                     {
-                        test = Guide.EndShowMessageBox(Error.Result);
-                        if (test != null)
-                        {
-                            if (test == 1)
-                            {
-                                FadeTo(state.Title);
-                            }
-                        }
+                        if (Guide.EndShowMessageBox(Error.Result) == 1)
+                            FadeTo(state.Title);
                     }
                     else
                     {
@@ -1912,8 +1903,8 @@ namespace Murder_On_Snake_Road
                                     try
                                     {
                                         filestream = File.Open(path, FileMode.Open);
-                                        serializer = new XmlSerializer(typeof(Game1.SaveGameData));
-                                        savegamedata = (Game1.SaveGameData)serializer.Deserialize(filestream);
+                                        serializer = new XmlSerializer(typeof(SaveGameData));
+                                        savegamedata = (SaveGameData)serializer.Deserialize(filestream);
                                         Load_Set();
                                     }
                                     catch
@@ -1971,7 +1962,7 @@ namespace Murder_On_Snake_Road
                                 path = Path.Combine(container.Path, File_Name + ".sav");
 
                                 filestream = File.Open(path, FileMode.Create);
-                                serializer = new XmlSerializer(typeof(Game1.SaveGameData));
+                                serializer = new XmlSerializer(typeof(SaveGameData));
 
                                 Save_Set();
                                 serializer.Serialize(filestream, savegamedata);
