@@ -504,20 +504,20 @@ namespace Murder_On_Snake_Road
             Pointer.Is_Holding_Man = false;
             Pointer.Man = -1;
 
-            // All seven tokens start on the back porch (606, 446, the same as Room_Position[0]) in
+            // All seven tokens start on the back porch (Room_Position[0]) in
             // a grid two wide, 40 px apart, with rows 85 px apart and the seventh centred below.
             // Subtracting z raises each token by half its height.
             int x = 20;
             int y = 85;
             int z = image_man[0].Height / 2;
 
-            Suspect[0].Position = new Vector2(606 - x, 446 - z);
-            Suspect[1].Position = new Vector2(606 + x, 446 - z);
-            Suspect[2].Position = new Vector2(606 - x, 446 - y - z);
-            Suspect[3].Position = new Vector2(606 + x, 446 - y - z);
-            Suspect[4].Position = new Vector2(606 - x, 446 + y - z);
-            Suspect[5].Position = new Vector2(606 + x, 446 + y - z);
-            Suspect[6].Position = new Vector2(606, 446 + y * 2 - z);
+            Suspect[0].Position = new Vector2(Room_Position[0].X - x, Room_Position[0].Y - z);
+            Suspect[1].Position = new Vector2(Room_Position[0].X + x, Room_Position[0].Y - z);
+            Suspect[2].Position = new Vector2(Room_Position[0].X - x, Room_Position[0].Y - y - z);
+            Suspect[3].Position = new Vector2(Room_Position[0].X + x, Room_Position[0].Y - y - z);
+            Suspect[4].Position = new Vector2(Room_Position[0].X - x, Room_Position[0].Y + y - z);
+            Suspect[5].Position = new Vector2(Room_Position[0].X + x, Room_Position[0].Y + y - z);
+            Suspect[6].Position = new Vector2(Room_Position[0].X, Room_Position[0].Y + y * 2 - z);
 
             Minigame = new minigame();
             // This is raised before each game starts, so it is the round count one below what the
